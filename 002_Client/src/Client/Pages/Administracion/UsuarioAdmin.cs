@@ -185,6 +185,6 @@ namespace PrivoTra.Client.Pages.Administracion
         [Inject] private SweetAlertService Swal { get; set; }
         [Inject] private HttpClient Http { get; set; }
         [Inject] private NavigationManager NavigationManager { get; set; }
-        [Inject] private ZENLANIAAuthenticationStateProvider Auth { get; set; }
+        [Inject] private MOFAuthenticationStateProvider Auth { get; set; }
     }
 }

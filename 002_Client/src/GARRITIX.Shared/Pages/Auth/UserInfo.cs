@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 
 namespace PrivoTra.Client.Pages.Auth
 {
+    [Route("/")]
     [Route("/User")]
     public class UserInfo : ComponentBase
     {

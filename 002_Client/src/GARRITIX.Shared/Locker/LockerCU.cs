@@ -1,0 +1,6 @@
+namespace PrivoTra.Shared.Locker
+{
+    public class LockerCU
+    {
+    }
+}

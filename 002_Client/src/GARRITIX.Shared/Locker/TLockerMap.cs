@@ -1,0 +1,8 @@
+namespace PrivoTra.Shared.Locker
+{
+    public class TLockerMap
+    {
+        public int Box { get; set; }
+        public string State { get; set; }
+    }
+}

@@ -1,0 +1,36 @@
+using Bunit;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using PrivoTra.Client.Cliente;
+
+namespace PrivoTra.Tests;
+
+// The pages with the program's own services, over an HttpClient to the stand-in locker server run in-process.
+public abstract class LockerTest : BunitContext
+{
+    protected readonly WebApplicationFactory<LockerState> Server = new();
+
+    protected LockerTest()
+    {
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+        Services.AddSingleton(Server.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }));
+        Services.RemoveAll<IAuthorizationService>();
+        PrivoTra.Client.Program.AddServices(Services);
+    }
+
+    protected LockerState Locker => Server.Services.GetRequiredService<LockerState>();
+
+    protected TLockerCliente Cliente => Services.GetRequiredService<TLockerCliente>();
+
+    protected Task<HttpResponseMessage> Get(string url) => Services.GetRequiredService<HttpClient>().GetAsync(url);
+
+    protected Task SignIn(string user) => Get("/signin?user=" + Uri.EscapeDataString(user));
+
+    protected override void Dispose(bool disposing)
+    {
+        Server.Dispose();
+        base.Dispose(disposing);
+    }
+}
