@@ -1,4 +1,5 @@
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,7 +27,18 @@ public abstract class LockerTest : BunitContext
 
     protected Task<HttpResponseMessage> Get(string url) => Services.GetRequiredService<HttpClient>().GetAsync(url);
 
-    protected Task SignIn(string user) => Get("/signin?user=" + Uri.EscapeDataString(user));
+    protected Task SignIn(string user) => Get("/signin?user=" + System.Uri.EscapeDataString(user));
+
+    protected string Uri => Services.GetRequiredService<NavigationManager>().Uri;
+
+    // A navigation renders nothing, so the address is polled.
+    protected void WaitForUri(string end) => Assert.True(SpinWait.SpinUntil(() => Uri.EndsWith(end), DefaultWaitTimeout), Uri);
+
+    protected static void Click<T>(IRenderedComponent<T> cut, string text) where T : IComponent
+        => cut.FindAll("button").First(x => x.TextContent == text).Click();
+
+    protected static string[] Texts<T>(IRenderedComponent<T> cut, string selector) where T : IComponent
+        => cut.FindAll(selector).Select(x => x.TextContent.Trim()).ToArray();
 
     protected override void Dispose(bool disposing)
     {

@@ -176,6 +176,8 @@ namespace PrivoTra.Client.Pages.Administracion
                     return;
                 }
             }
+            await Cliente.DeleteUser(user);
+            users = await Cliente.GetAllUsers();
         }
 
         [Inject] private TAuthCliente ClienteAuth { get; set; }
