@@ -13,6 +13,8 @@ namespace PrivoTra.Kiosk.Pages
         [Inject]
         private NavigationManager Nav { get; set; }
 
+        private Timer timer;
+
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
             __builder.OpenElement(0, "div");
@@ -29,7 +31,7 @@ namespace PrivoTra.Kiosk.Pages
         protected override void OnInitialized()
         {
             base.OnInitialized();
-            new Timer(new TimerCallback(retorno), null, 15000, Timeout.Infinite);
+            timer = new Timer(new TimerCallback(retorno), null, 15000, Timeout.Infinite);
         }
 
         protected void retorno(object state)
