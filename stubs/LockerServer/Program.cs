@@ -100,7 +100,11 @@ app.MapPost("/api/boxes/{box:int}/token", (int box) =>
 });
 
 app.MapGet("/api/my/box", (HttpContext http) => Find(Me(http)) ?? new LockerUserPerfil { Boxses = [] });
-app.MapGet("/api/my/tokens", (HttpContext http) => locker.Tokens.Where(x => Find(Me(http))?.Boxses.Contains(x.Box) == true).ToArray());
+app.MapGet("/api/my/tokens", (HttpContext http) =>
+{
+    var boxes = Find(Me(http))?.Boxses ?? [];
+    return locker.Tokens.Where(x => boxes.Contains(x.Box)).ToArray();
+});
 
 app.MapPost("/api/locker/{cu:int}/{door:int}", (int cu, int door) =>
 {
