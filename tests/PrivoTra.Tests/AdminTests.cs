@@ -48,8 +48,8 @@ public class AdminTests : LockerTest
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("tbody tr").Count));
 
         confirm.SetResult(false);
-        cut.FindAll("button[title=Eliminar]")[1].Click();
-        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("tbody tr").Count));
+        await cut.FindAll("button[title=Eliminar]")[1].ClickAsync(new());
+        Assert.Equal(2, cut.FindAll("tbody tr").Count);
         Assert.Contains("bob@example.com", Locker.Users.Keys);
 
         confirm.SetResult(true);
@@ -105,8 +105,8 @@ public class AdminTests : LockerTest
         await Cliente.SetUserToBox("ana@example.com", 0);
 
         cut.Find("button.btn-flotante").Click();
-        cut.WaitForAssertion(() => Assert.True(Locker.Users["ana@example.com"].IsLocked));
-        Assert.NotNull(cut.Find("span.oi-lock-locked"));
+        cut.WaitForAssertion(() => cut.Find("div[role=alert] > span.oi-lock-locked"));
+        Assert.True(Locker.Users["ana@example.com"].IsLocked);
 
         await SignIn("ana@example.com");
         var info = Render<UserInfo>();
@@ -114,7 +114,7 @@ public class AdminTests : LockerTest
         Assert.All(info.FindAll("center button"), x => Assert.True(x.HasAttribute("disabled")));
 
         cut.Find("button.btn-flotante").Click();
-        cut.WaitForAssertion(() => Assert.NotNull(cut.Find("span.oi-lock-unlocked")));
+        cut.WaitForAssertion(() => cut.Find("div[role=alert] > span.oi-lock-unlocked"));
         Assert.False(Locker.Users["ana@example.com"].IsLocked);
     }
 }

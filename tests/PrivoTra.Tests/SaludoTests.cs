@@ -19,7 +19,7 @@ public class SaludoTests : BunitContext
         GC.WaitForPendingFinalizers();
         Thread.Sleep(14000);
         Assert.Empty(nav.History);
-        Thread.Sleep(2000);
+        Assert.True(SpinWait.SpinUntil(() => nav.History.Count > 0, TimeSpan.FromSeconds(5)));
         Assert.Equal("/", Assert.Single(nav.History).Uri);
     }
 }
