@@ -15,6 +15,7 @@ public class SaludoTests : BunitContext
         var cut = Render<Saludo>(p => p.Add(x => x.Box, "4"));
 
         Assert.Contains("BOX: 4", cut.Markup);
+        // The return timer must outlive a collection.
         GC.Collect();
         GC.WaitForPendingFinalizers();
         Thread.Sleep(14000);
