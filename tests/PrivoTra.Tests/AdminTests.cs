@@ -35,6 +35,10 @@ public class AdminTests : LockerTest
 
         cut.Find("button[title='Ver info']").Click();
         Assert.EndsWith("/Usuario/ana%40example%_com", Uri);
+
+        // A failed search reaches the renderer, which reports it, and the app goes on.
+        Server.Dispose();
+        Assert.Throws<ObjectDisposedException>(() => Click(cut, " Buscar"));
     }
 
     [Fact]
@@ -96,6 +100,12 @@ public class AdminTests : LockerTest
         Click(cut, "Remover");
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("li")));
         Assert.Equal("3 Libre", Texts(cut, "option")[2]);
+
+        // A failed call shows its error on the page, and the page stays usable.
+        Server.Dispose();
+        Click(cut, "Asignar");
+        cut.WaitForAssertion(() => Assert.Contains("Cannot access a disposed object", cut.Find("div.alert-danger").TextContent));
+        Assert.False(cut.FindAll("button").First(x => x.TextContent == "Asignar").HasAttribute("disabled"));
     }
 
     [Fact]

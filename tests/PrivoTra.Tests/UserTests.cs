@@ -31,6 +31,10 @@ public class UserTests : LockerTest
             Assert.Contains("Usted no dispone de ningun Box", cut.Markup);
             cut.Find("a.btn-flotante");
         });
+
+        Locker.Users["ana@example.com"].Boxses = null;
+        var noList = Render<UserInfo>();
+        noList.WaitForAssertion(() => Assert.Contains("Usted no dispone de ningun Box", noList.Markup));
     }
 
     [Fact]
@@ -138,6 +142,10 @@ public class UserTests : LockerTest
         Click(cut, "Verificar");
         WaitForUri("/User");
         Assert.True(Locker.Users["ana@example.com"].Enable);
+
+        Server.Dispose();
+        Click(cut, "Verificar");
+        cut.WaitForAssertion(() => Assert.Contains("Cannot access a disposed object", cut.Find("div.alert-danger").TextContent));
     }
 
     [Fact]
@@ -153,6 +161,10 @@ public class UserTests : LockerTest
 
         cut.WaitForAssertion(() => Assert.Contains("Verifique su cuente de Email enviado", cut.Markup));
         Assert.NotEqual(first, Locker.Codes["ana@example.com"]);
+
+        Server.Dispose();
+        Click(cut, "Solicitar reenvio de email");
+        cut.WaitForAssertion(() => Assert.Contains("Cannot access a disposed object", cut.Find("div.alert-danger").TextContent));
     }
 
     [Fact]

@@ -169,6 +169,10 @@ namespace PrivoTra.Client.Pages.Administracion
                     ErrorMsn = $"El Box no pudo ser asignado al usuario.";
                 }
             }
+            catch (Exception e)
+            {
+                ErrorMsn = e.Message;
+            }
             finally
             {
                 IsBusy = false;
@@ -192,6 +196,10 @@ namespace PrivoTra.Client.Pages.Administracion
                     ErrorMsn = $"El Box no pudo ser removido para el usuario.";
                 }
             }
+            catch (Exception e)
+            {
+                ErrorMsn = e.Message;
+            }
             finally
             {
                 IsBusy = false;
@@ -213,6 +221,10 @@ namespace PrivoTra.Client.Pages.Administracion
                 {
                     ErrorMsn = $"No se pudo cambiar el estado de bloqueo del usuario.";
                 }
+            }
+            catch (Exception e)
+            {
+                ErrorMsn = e.Message;
             }
             finally
             {

@@ -142,7 +142,7 @@ namespace PrivoTra.Client.Pages.Administracion
             users = await Cliente.GetAllUsers();
         }
 
-        async void Search()
+        async Task Search()
         {
             usuarios = null;
             if (!string.IsNullOrEmpty(keyword))
@@ -171,7 +171,7 @@ namespace PrivoTra.Client.Pages.Administracion
 
             if (String.IsNullOrEmpty(result.Value))
             {
-                if (result.Dismiss == DismissReason.Cancel)
+                if (result.Dismiss != null)
                 {
                     return;
                 }

@@ -210,37 +210,44 @@ namespace PrivoTra.Client.Pages.Auth
         string ErrorMsn;
         protected override async void OnInitialized()
         {
-            ClaimsPrincipal user = (await Auth.GetAuthenticationStateAsync()).User;
-
-            username = user.Identity.Name;
-            IsAdmin = user.IsInRole("Admin");
-            IsUser = user.IsInRole("User");
-
-            if (user.Identity.IsAuthenticated)
+            try
             {
-                _authMessage = $"{user.Identity.Name} is authenticated.";
-                _claims = user.Claims;
-                _surnameMessage =
-                    $"Surname: {user.FindFirst(c => c.Type == ClaimTypes.Surname)?.Value}";
-            }
-            else
-            {
-                _authMessage = "The user is NOT authenticated.";
-            }
+                ClaimsPrincipal user = (await Auth.GetAuthenticationStateAsync()).User;
 
-            Perfil = await Cliente.GetMyBox();
-            if (Perfil.Boxses.Length > 0)
-            {
-                box = Perfil.Boxses[0];
-                boxselected = box;
-            }
-            if (user.Identity.Name != "Admin")
-            {
-                tokens = await Cliente.GetMyTokenKey();
-            }
-            GetConfig(boxselected);
+                username = user.Identity.Name;
+                IsAdmin = user.IsInRole("Admin");
+                IsUser = user.IsInRole("User");
 
-            StateHasChanged();
+                if (user.Identity.IsAuthenticated)
+                {
+                    _authMessage = $"{user.Identity.Name} is authenticated.";
+                    _claims = user.Claims;
+                    _surnameMessage =
+                        $"Surname: {user.FindFirst(c => c.Type == ClaimTypes.Surname)?.Value}";
+                }
+                else
+                {
+                    _authMessage = "The user is NOT authenticated.";
+                }
+
+                Perfil = await Cliente.GetMyBox();
+                if (Perfil.Boxses?.Length > 0)
+                {
+                    box = Perfil.Boxses[0];
+                    boxselected = box;
+                }
+                if (user.Identity.Name != "Admin")
+                {
+                    tokens = await Cliente.GetMyTokenKey();
+                }
+                GetConfig(boxselected);
+
+                StateHasChanged();
+            }
+            catch (Exception e)
+            {
+                ErrorMsn = e.Message;
+            }
             base.OnInitialized();
         }
 
@@ -262,10 +269,14 @@ namespace PrivoTra.Client.Pages.Auth
                 await Cliente.OpenLocker((box >> 4) & 0x0F, (box & 0x0F), username, "123456");
                 Perfil = await Cliente.GetMyBox();
 
-                if (Perfil.Boxses.Length > 0)
+                if (Perfil.Boxses?.Length > 0)
                 {
                     box = Perfil.Boxses[0];
                 }
+            }
+            catch (Exception e)
+            {
+                ErrorMsn = e.Message;
             }
             finally {
                 IsBussy = false;

@@ -89,6 +89,10 @@ namespace PrivoTra.Client.Pages.Auth
                 ErrorMsn = "No se pudo verificar el Email. Datos incorrectos";
 
             }
+            catch (Exception e)
+            {
+                ErrorMsn = e.Message;
+            }
             finally
             {
                 IsBussy = false;
@@ -111,6 +115,10 @@ namespace PrivoTra.Client.Pages.Auth
                     ErrorMsn = "No se pudo enviar confirmación";
                 }
 
+            }
+            catch (Exception e)
+            {
+                ErrorMsn = e.Message;
             }
             finally
             {
