@@ -36,7 +36,7 @@ public class AdminTests : LockerTest
         cut.Find("button[title='Ver info']").Click();
         Assert.EndsWith("/Usuario/ana%40example%_com", Uri);
 
-        // A failed search reaches the renderer, which reports it, and the app goes on.
+        // A failed search reaches the renderer, which reports it, instead of being lost.
         Server.Dispose();
         Assert.Throws<ObjectDisposedException>(() => Click(cut, " Buscar"));
     }
