@@ -30,7 +30,7 @@ public class AdminTests : LockerTest
         cut.Find("input").Change("CARL");
         Click(cut, " Buscar");
         cut.WaitForAssertion(() => Assert.Equal(new[] { "carl.x@example.com" }, Texts(cut, "li")));
-        cut.Find("li a").Click();
+        await cut.InvokeAsync(() => cut.Find("li a").Click());
         Assert.EndsWith("/Usuario/carl%_x%40example%_com", Uri);
 
         cut.Find("button[title='Ver info']").Click();

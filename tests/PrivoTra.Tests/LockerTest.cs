@@ -34,8 +34,9 @@ public abstract class LockerTest : BunitContext
     // A navigation renders nothing, so the address is polled.
     protected void WaitForUri(string end) => Assert.True(SpinWait.SpinUntil(() => Uri.EndsWith(end), DefaultWaitTimeout), Uri);
 
+    // Found and clicked in one step on the renderer, so that a late render cannot drop the handler between the two.
     protected static void Click<T>(IRenderedComponent<T> cut, string text) where T : IComponent
-        => cut.FindAll("button").First(x => x.TextContent == text).Click();
+        => cut.InvokeAsync(() => cut.FindAll("button").First(x => x.TextContent == text).Click()).GetAwaiter().GetResult();
 
     protected static string[] Texts<T>(IRenderedComponent<T> cut, string selector) where T : IComponent
         => cut.FindAll(selector).Select(x => x.TextContent.Trim()).ToArray();

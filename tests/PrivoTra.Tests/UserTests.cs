@@ -121,7 +121,7 @@ public class UserTests : LockerTest
         cut.Find("button").Click();
         cut.WaitForAssertion(() => Assert.Contains("El Box no pudo ser asignado al usuario.", cut.Markup));
 
-        cut.Find("select").Change("5");
+        await cut.InvokeAsync(() => cut.Find("select").Change("5"));
         cut.Find("button").Click();
 
         WaitForUri("/User");
