@@ -75,7 +75,7 @@ namespace PrivoTra.Client.Pages.Administracion
                 builder.AddAttribute(29, "disabled", IsBusy);
                 builder.AddAttribute(30, "title", "Bloquear/Desbloquear usuario");
                 builder.AddAttribute(31, "style", "color:white;");
-                builder.AddAttribute(32, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Accion3()));
+                builder.AddAttribute(32, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CambiarBloqueo()));
                 builder.OpenElement(33, "span");
                 builder.AddAttribute(34, "class", "oi " + (perfil.IsLocked ? "oi-lock-unlocked" : "oi-lock-locked"));
                 builder.CloseElement();
@@ -110,7 +110,7 @@ namespace PrivoTra.Client.Pages.Administracion
             builder.AddAttribute(48, "type", "button");
             builder.AddAttribute(49, "disabled", IsBusy);
             builder.AddAttribute(50, "class", "btn btn-primary btn-user btn-block");
-            builder.AddAttribute(51, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Accion()));
+            builder.AddAttribute(51, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AsignarBox()));
             builder.AddContent(52, "Asignar");
             builder.CloseElement();
 
@@ -119,7 +119,7 @@ namespace PrivoTra.Client.Pages.Administracion
             builder.AddAttribute(55, "type", "button");
             builder.AddAttribute(56, "disabled", IsBusy);
             builder.AddAttribute(57, "class", "btn btn-warning btn-user btn-block");
-            builder.AddAttribute(58, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Accion2()));
+            builder.AddAttribute(58, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoverBox()));
             builder.AddContent(59, "Remover");
             builder.CloseElement();
             builder.CloseElement();
@@ -152,7 +152,7 @@ namespace PrivoTra.Client.Pages.Administracion
             await ActualizarInfo();
         }
 
-        async void Accion()
+        async void AsignarBox()
         {
             IsBusy = true;
             try
@@ -180,7 +180,7 @@ namespace PrivoTra.Client.Pages.Administracion
             }
         }
 
-        async void Accion2()
+        async void RemoverBox()
         {
             IsBusy = true;
             try
@@ -207,7 +207,7 @@ namespace PrivoTra.Client.Pages.Administracion
             }
         }
 
-        async void Accion3()
+        async void CambiarBloqueo()
         {
             IsBusy = true;
             try

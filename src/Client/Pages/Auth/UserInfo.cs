@@ -132,7 +132,7 @@ namespace PrivoTra.Client.Pages.Auth
                         __builder.AddAttribute(62, "type", "button");
                         __builder.AddAttribute(63, "disabled", IsBussy || Perfil.IsLocked);
                         __builder.AddAttribute(64, "class", "btn btn-warning btn-user col-5");
-                        __builder.AddAttribute(65, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () => await Accion3()));
+                        __builder.AddAttribute(65, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () => await GenerarTokenEntrega()));
                         __builder.AddContent(66, "Generar Token de Entrega");
                         __builder.CloseElement();
                         __builder.AddMarkupContent(67, "\r\n                        ");
@@ -140,7 +140,7 @@ namespace PrivoTra.Client.Pages.Auth
                         __builder.AddAttribute(69, "type", "button");
                         __builder.AddAttribute(70, "disabled", IsBussy || Perfil.IsLocked);
                         __builder.AddAttribute(71, "class", "btn btn-warning btn-user col-5");
-                        __builder.AddAttribute(72, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () => await Accion2()));
+                        __builder.AddAttribute(72, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () => await GenerarTokenRetiro()));
                         __builder.AddContent(73, "Generar Token de Retiro");
                         __builder.CloseElement();
                         __builder.CloseElement();
@@ -261,7 +261,7 @@ namespace PrivoTra.Client.Pages.Auth
             Perfil = await Cliente.GetMyBox();
             StateHasChanged();
         }
-        protected async void Accion()
+        protected async void AbrirLocker()
         {
             IsBussy = true;
             try {
@@ -283,7 +283,7 @@ namespace PrivoTra.Client.Pages.Auth
             }
             StateHasChanged();
         }
-        protected async Task Accion2()
+        protected async Task GenerarTokenRetiro()
         {
             ErrorMsn = "";
             StateHasChanged();
@@ -320,7 +320,7 @@ namespace PrivoTra.Client.Pages.Auth
                 StateHasChanged();
             }
         }
-        protected async Task Accion3()
+        protected async Task GenerarTokenEntrega()
         {
             ErrorMsn = "";
             StateHasChanged();
