@@ -31,7 +31,7 @@ namespace PrivoTra.Kiosk.Pages
         protected override void OnInitialized()
         {
             base.OnInitialized();
-            timer = new Timer(new TimerCallback(retorno), null, 15000, Timeout.Infinite);
+            timer = new Timer(retorno, null, 15000, Timeout.Infinite);
         }
 
         protected void retorno(object state)
